@@ -13,7 +13,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using EPiServer.PlugIn;
-using EPiServer.Editor;
 using EPiServer.UI;
 using EPiServer.Security;
 using EPiServer.UI.Admin.SiteMgmt;

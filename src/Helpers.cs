@@ -13,7 +13,6 @@ using EPiServer.Data.Dynamic;
 using System.Web.UI.WebControls;
 using System.Web.UI;
 using EPiServer.DataAbstraction;
-using EPiServer.Framework.Localization;
 using Velririx.EPiSiteMap.Data;
 using EPiServer.Framework.Initialization;
 using System.Collections.Generic;

@@ -25,7 +25,6 @@ using EPiServer.DataAbstraction;
 using EPiServer.Filters;
 using System.Security.Principal;
 using System.Globalization;
-using EPiServer.Configuration;
 using EPiServer.Web;
 
 

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using EPiServer.Filters;
-using EPiServer.Configuration;
 using System.Web.Hosting;
 
 namespace Velririx.EPiSiteMap.Filters

@@ -8,7 +8,6 @@
 using Velririx.EPiSiteMap.Data;
 using EPiServer.Data.Dynamic;
 using EPiServer.DataAbstraction;
-using EPiServer.Framework.Localization;
 using EPiServer.UI.Admin.SiteMgmt;
 using System.Collections.Generic;
 using System.Linq;
