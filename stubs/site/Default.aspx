@@ -7,7 +7,7 @@
 <script runat="server">
     Type[] PlugInTypes(Type attribute)
     {
-        return BuildManager.GetReferencedAssemblies().Cast<System.Reflection.Assembly>()
+        return System.Web.Compilation.BuildManager.GetReferencedAssemblies().Cast<System.Reflection.Assembly>()
             .Where(a => !a.GlobalAssemblyCache && !a.IsDynamic)
             .SelectMany(a => a.GetTypes()).Where(t => t.IsDefined(attribute, false)).ToArray();
     }
@@ -57,7 +57,7 @@
             </ItemTemplate>
         </asp:Repeater>
         <asp:Repeater ID="JobMessages" runat="server">
-            <ItemTemplate><p class="status"><%#: Container.DataItem %></p></ItemTemplate>
+            <ItemTemplate><p class="status"><%# HttpUtility.HtmlEncode(Container.DataItem) %></p></ItemTemplate>
         </asp:Repeater>
         <p class="result"><asp:Literal ID="JobResult" runat="server" /></p>
     </form>
