@@ -82,7 +82,7 @@ namespace Velririx.EPiSiteMap.Tests
 
         private static string Hidden(string page, string name)
         {
-            return Regex.Match(page, "name=\"" + name + "\" id=\"" + name + "\" value=\"([^\"]*)\"").Groups[1].Value;
+            return Regex.Match(Input(page, name), "value=\"([^\"]*)\"").Groups[1].Value;
         }
     }
 }
