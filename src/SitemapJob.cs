@@ -167,8 +167,8 @@ namespace Velririx.EPiSiteMap
                 {
                     XmlNode node = doc.CreateElement("sitemap");
                     // Each entry joins the scheme http, the stored host name and the configured
-                    // file name with slashes.
-                    string locText = string.Format("{0}://{1}/{2}", "http", site.Host, file);
+                    // file name, without its leading slash, with slashes.
+                    string locText = string.Format("{0}://{1}/{2}", "http", site.Host, file.TrimStart('/'));
                     XmlNode loc = doc.CreateElement("loc");
                     loc.AppendChild(doc.CreateTextNode(locText));
                     XmlNode lastMod = doc.CreateElement("lastmod");
@@ -185,9 +185,9 @@ namespace Velririx.EPiSiteMap
         private string GetFriendlyUrl(PageData page, HostSetting host)
         {
             string ret = string.Empty;
-            // The link URL is cut down to path and query, and the page's language branch is then
-            // forced into the epslanguage query value so the rewrite builds the URL for that
-            // language.
+            // For a page of this site the link URL is cut down to path and query, and the page's
+            // language branch is then forced into the epslanguage query value so the rewrite
+            // builds the URL for that language.
             UrlBuilder pageLinkUrl = new UrlBuilder(page.LinkURL);
             string pageLink = pageLinkUrl.Path + pageLinkUrl.Query;
             if (page.LinkType != PageShortcutType.External)
@@ -221,8 +221,8 @@ namespace Velririx.EPiSiteMap
             }
             else
             {
-                //Its an external URL
-                UrlBuilder builder = new UrlBuilder(pageLink);
+                //Its an external URL, kept whole with its scheme and host
+                UrlBuilder builder = new UrlBuilder(page.LinkURL);
                 ret = builder.ToString(); 
                 
             }

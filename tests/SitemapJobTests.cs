@@ -1,6 +1,9 @@
+using System;
+using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Linq;
 using EPiServer;
 using EPiServer.Core;
@@ -48,6 +51,22 @@ namespace Velririx.EPiSiteMap.Tests
             var stored = SiteMapHostConfig.GetSitesAndHosts().Single(h => h.Host == "www.example.com");
             Assert.Equal(7, stored.NumberOfEntries);
             Assert.NotEqual(default(System.DateTime), stored.LastCreated);
+        }
+
+        [Fact]
+        public void Execute_StillFindsFilters_WhenALoadedAssemblyLacksADependency()
+        {
+            string dir = TestSite.Use();
+            var compiler = new Microsoft.CSharp.CSharpCodeProvider();
+            compiler.CompileAssemblyFromSource(new CompilerParameters { OutputAssembly = Path.Combine(dir, "Missing.dll") }, "public class Missing {}");
+            var broken = new CompilerParameters(new[] { Path.Combine(dir, "Missing.dll") }, Path.Combine(dir, "Broken.dll"));
+            Assert.Empty(compiler.CompileAssemblyFromSource(broken, "public class Broken : Missing {}").Errors);
+            File.Delete(Path.Combine(dir, "Missing.dll"));
+            Assert.Throws<ReflectionTypeLoadException>(() => Assembly.LoadFile(Path.Combine(dir, "Broken.dll")).GetTypes());
+            SiteMapHostConfig.Save(new SiteMapHostConfig { Enabled = true, SiteID = "DemoSite", Host = "www.example.com", FileName = "sitemap-com.xml", Langauges = new string[0] });
+
+            new SitemapJob().Execute();
+            Assert.Equal(3, XDocument.Load(Path.Combine(dir, "sitemap-com.xml")).Root.Elements(ns + "url").Count());
         }
 
         [Fact]

@@ -16,7 +16,14 @@ namespace Velririx.EPiSiteMap.Filters
     {
         internal static IEnumerable<IPageFilter> GetSitemapFilters()
         {
-            var allTypes = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes().Where(type => typeof(IPageFilter).IsAssignableFrom(type)));
+            var allTypes = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a =>
+            {
+                // An assembly whose dependencies cannot be loaded still yields the types that did load.
+                Type[] types;
+                try { types = a.GetTypes(); }
+                catch (ReflectionTypeLoadException e) { types = e.Types.Where(type => type != null).ToArray(); }
+                return types.Where(type => typeof(IPageFilter).IsAssignableFrom(type));
+            });
             // Passing false means the attribute must be declared on the type itself, so subclasses
             // of a marked filter are not picked up.
             var filters = allTypes.Where(filter => filter.GetCustomAttributes(typeof(SiteMapFilter), false).Count() > 0);
