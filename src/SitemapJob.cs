@@ -222,7 +222,7 @@ namespace Velririx.EPiSiteMap
             else
             {
                 //Its an external URL, kept whole with its scheme and host
-                UrlBuilder builder = new UrlBuilder(page.LinkURL);
+                UrlBuilder builder = pageLinkUrl;
                 ret = builder.ToString(); 
                 
             }

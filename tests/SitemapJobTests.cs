@@ -1,4 +1,3 @@
-using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
@@ -58,10 +57,11 @@ namespace Velririx.EPiSiteMap.Tests
         {
             string dir = TestSite.Use();
             var compiler = new Microsoft.CSharp.CSharpCodeProvider();
-            compiler.CompileAssemblyFromSource(new CompilerParameters { OutputAssembly = Path.Combine(dir, "Missing.dll") }, "public class Missing {}");
-            var broken = new CompilerParameters(new[] { Path.Combine(dir, "Missing.dll") }, Path.Combine(dir, "Broken.dll"));
+            string missing = Path.Combine(dir, "Missing.dll");
+            compiler.CompileAssemblyFromSource(new CompilerParameters { OutputAssembly = missing }, "public class Missing {}");
+            var broken = new CompilerParameters(new[] { missing }, Path.Combine(dir, "Broken.dll"));
             Assert.Empty(compiler.CompileAssemblyFromSource(broken, "public class Broken : Missing {}").Errors);
-            File.Delete(Path.Combine(dir, "Missing.dll"));
+            File.Delete(missing);
             Assert.Throws<ReflectionTypeLoadException>(() => Assembly.LoadFile(Path.Combine(dir, "Broken.dll")).GetTypes());
             SiteMapHostConfig.Save(new SiteMapHostConfig { Enabled = true, SiteID = "DemoSite", Host = "www.example.com", FileName = "sitemap-com.xml", Langauges = new string[0] });
 
