@@ -194,7 +194,7 @@ namespace Velririx.EPiSiteMap
             {
                 UrlBuilder builder = new UrlBuilder(pageLink);
                 Helpers.AddOrReplace(builder.QueryCollection, "epslanguage", page.LanguageBranch);
-                //This is a really ugly hack to force the Vpp FURL/friendreadoly url provider to output the correct host name based on the host header value
+                //This is a really ugly hack to force the Vpp FURL/friendly url provider to output the correct host name based on the host header value
                 if (HttpContext.Current != null
                     && HttpContext.Current.Request.Headers["host"] != host.SiteHost)
                 {
