@@ -222,8 +222,7 @@ namespace Velririx.EPiSiteMap
             else
             {
                 //Its an external URL, kept whole with its scheme and host
-                UrlBuilder builder = pageLinkUrl;
-                ret = builder.ToString(); 
+                ret = pageLinkUrl.ToString();
                 
             }
             return ret;
