@@ -256,7 +256,7 @@ namespace Velririx.EPiSiteMap
             // such as /a/b/ gives 0.8, and anything five or more levels deep is held at 0.5.
             Uri uri = new Uri(url);
             int levels = uri.Segments.Count()-1;
-            double priority = Math.Max(1-((double)levels)/10d,0.5d);
+            double priority = Math.Max(1-levels/10d,0.5d);
             return priority;
         }
         public override string Execute()
